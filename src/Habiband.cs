@@ -4,6 +4,7 @@ using OfficeOpenXml;
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
@@ -238,10 +239,9 @@ namespace Examples_CSharpFramework
                 if (xConverter.Compare(packet, "Device MAX30208:\rTemperature:"))
                 {
                     var temprature = packet.Replace("Device MAX30208:\rTemperature:", " ");
-                    // The decimal point is swapped for a comma, so parsing relies on the current
-                    // culture using a comma separator; a malformed number throws out of the
-                    // receiver.
-                    Value = float.Parse(temprature.Replace(".", ","));
+                    // The device sends a decimal point, so the number is parsed with the invariant
+                    // culture; a malformed number throws out of the receiver.
+                    Value = float.Parse(temprature, CultureInfo.InvariantCulture);
                     return true;
                 }
                 else
@@ -1348,7 +1348,7 @@ namespace Examples_CSharpFramework
                         {
                             p = point.Replace("Temperature:", "").Split(',');
                             if (p.Length > 0)
-                                Temperature.Value = float.Parse(p[0].Replace(".", ","));
+                                Temperature.Value = float.Parse(p[0], CultureInfo.InvariantCulture);
                         }
                     }
                     // Returns true for any packet with this header, whether or not any line was

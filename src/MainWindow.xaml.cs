@@ -24,6 +24,7 @@ public partial class MainWindow: Window
         // Restores the last serial port options from user settings; MainWindow_Closed writes them
         // back.
         Habiband.SerialPort.SerialPortOptions = Properties.Settings.Default.SerialPortOptions;
+        Habiband.Tcp.LastAddress = Properties.Settings.Default.TcpLastAddres;
 
         // Clearing first leaves each live graph container as the only child of its grid; the ECG
         // context menu is not a child and stays.
