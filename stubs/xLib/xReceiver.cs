@@ -51,7 +51,7 @@ public struct xReceiverData
 public class xReceiverBuffer
 {
     public byte[] Data;
-    public int Count;
+    internal int Count;
 }
 
 public class xReceiver
@@ -72,7 +72,7 @@ public class xReceiver
     /// Called by a transport with the bytes it read; a buffer that fills before a delimiter is
     /// dropped.
     /// </summary>
-    public unsafe void Add(byte[] data, int count)
+    internal unsafe void Add(byte[] data, int count)
     {
         for (int i = 0; i < count; i++)
         {
