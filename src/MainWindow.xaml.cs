@@ -54,14 +54,14 @@ public partial class MainWindow: Window
     }
 
     /// <summary>
-    /// Returns null for null or empty input, otherwise the text before the first dot:
-    /// "C:\data\run.1.xlsx" gives "C:\data\run".
+    /// Returns null for null or empty input, otherwise the path without its file name's extension:
+    /// "C:\data.1\run.xlsx" gives "C:\data.1\run".
     /// </summary>
     private string FileExtensionClear(string name)
     {
         string file_name = null;
         if (name != null && name.Length > 0)
-            file_name = name.Split(new char[] { '.' })[0];
+            file_name = System.IO.Path.ChangeExtension(name, null);
         return file_name;
     }
 
@@ -82,7 +82,7 @@ public partial class MainWindow: Window
 
     /// <summary>
     /// Each opened file gets a new Habiband, but only one graph window exists at a time. If one is
-    /// open, it is only activated and the new data is not shown.
+    /// open, it is only activated, the new data is not shown and the new Habiband is disposed.
     /// </summary>
     private void MenuOpenJsonClick(object sender, RoutedEventArgs e)
     {
@@ -102,6 +102,7 @@ public partial class MainWindow: Window
         }
         else
         {
+            habiband?.Dispose();
             WindowGraph?.Activate();
         }
     }
@@ -128,6 +129,7 @@ public partial class MainWindow: Window
             }
             else
             {
+                habiband.Dispose();
                 WindowGraph.Activate();
             }
         }

@@ -49,13 +49,13 @@ public partial class WindowDataGraph: Window
     }
 
     /// <summary>
-    /// Keeps the text before the first dot; null or empty input gives null.
+    /// Drops the file name's extension, not the folders' dots; null or empty input gives null.
     /// </summary>
     private string FileExtensionClear(string name)
     {
         string file_name = null;
         if(name != null && name.Length > 0)
-            file_name = name.Split(new char[] { '.' })[0];
+            file_name = System.IO.Path.ChangeExtension(name, null);
         return file_name;
     }
 
