@@ -77,12 +77,12 @@ public class Excel
         // EPPlus needs a license context set before a package is created.
         ExcelPackage.LicenseContext = LicenseContext.Commercial;
 
-        var excel_package = new ExcelPackage();
+        using var excel_package = new ExcelPackage();
         var matrix_data = new List<TElement[]>();
         try
         {
             List<TElement> row_data;
-            using (FileStream fs = new FileStream(path, FileMode.Open))
+            using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
             {
                 excel_package.Load(fs);
                 if(excel_package.Workbook.Worksheets.Count>0)
@@ -145,14 +145,13 @@ public class Excel
         }
         ExcelPackage.LicenseContext = LicenseContext.Commercial;
 
-        ExcelPackage excel_package;
         ExcelWorksheet excel_worksheet;
         var x = 0;
         int excel_x=1;
         int excel_y=1;
         try
         {
-            excel_package = new ExcelPackage();
+            using var excel_package = new ExcelPackage();
             excel_worksheet = excel_package.Workbook.Worksheets.Add("rule");
             while (x < matrix.Length)
             {

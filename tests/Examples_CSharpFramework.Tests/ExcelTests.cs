@@ -17,6 +17,9 @@ public class ExcelTests
             Assert.True(Excel.SaveMatrix(path, matrix));
             Assert.True(Excel.OpenMatrix(path + ".xlsx", out int[][] opened, int.Parse));
             Assert.Equal(matrix, opened);
+            // A file that only allows reading, as a read-only one or one held by a reader, opens.
+            using (File.OpenRead(path + ".xlsx"))
+                Assert.True(Excel.OpenMatrix(path + ".xlsx", out opened, int.Parse));
         }
         finally
         {
