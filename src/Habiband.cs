@@ -2,6 +2,7 @@ using GoniometerLib.Charting;
 using Microsoft.Win32;
 using OfficeOpenXml;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
@@ -78,7 +79,7 @@ namespace Examples_CSharpFramework
         public void SaveGraphs(string path)
         {
             ExcelPackage.LicenseContext = LicenseContext.NonCommercial;
-            var excel_packager = new ExcelPackage();
+            using (var excel_packager = new ExcelPackage())
             {
                 this.LSM6DSOX.Accelaretion.AddWorksheet(excel_packager);
                 this.LSM6DSOX.Coordinates.AddWorksheet(excel_packager);
@@ -115,10 +116,10 @@ namespace Examples_CSharpFramework
         public void OpenExcel(string path)
         {
             ExcelPackage.LicenseContext = LicenseContext.NonCommercial;
-            var excel_packager = new ExcelPackage();
+            using var excel_packager = new ExcelPackage();
             try
             {
-                using (var fs = new FileStream(path, FileMode.Open))
+                using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     excel_packager.Load(fs);
                     this.LSM6DSOX.Accelaretion.LoadWorksheet(excel_packager);
@@ -271,20 +272,19 @@ namespace Examples_CSharpFramework
                     // A null list in a series is saved as a null array rather than failing.
                     AccelarationPoints = habiband.LSM6DSOX.Accelaretion.Points?.ToArray();
                     CoordinatesPoints = habiband.LSM6DSOX.Coordinates.Points?.ToArray();
-                    EKG_Points = habiband.EKG.Points.ToArray();
+                    EKG_Points = habiband.EKG.Points?.ToArray();
                 }
             }
             /// <summary>
-            /// Assigns fresh lists to every series, so a series missing from the file becomes null,
-            /// not empty.
+            /// Assigns fresh lists to every series, so a series missing from the file becomes empty.
             /// </summary>
             public void Load(Habiband habiband)
             {
                 if (habiband != null)
                 {
-                    habiband.LSM6DSOX.Accelaretion.Points = AccelarationPoints?.ToList();
-                    habiband.LSM6DSOX.Coordinates.Points = CoordinatesPoints?.ToList();
-                    habiband.EKG.Points = EKG_Points?.ToList();
+                    habiband.LSM6DSOX.Accelaretion.Points = AccelarationPoints?.ToList() ?? new();
+                    habiband.LSM6DSOX.Coordinates.Points = CoordinatesPoints?.ToList() ?? new();
+                    habiband.EKG.Points = EKG_Points?.ToList() ?? new();
                 }
             }
         }
@@ -319,12 +319,12 @@ namespace Examples_CSharpFramework
                     HorizontalAlignment = HorizontalAlignment.Stretch
                 };
                 Chart = new();
-                Chart.BackColor = Color.FromName("#FF641818");
-                Chart.ForeColor = Color.FromName("#FFDEC316");
-                Chart.BorderlineColor = Color.FromName("#FFDEC316");  
+                Chart.BackColor = ColorTranslator.FromHtml("#FF641818");
+                Chart.ForeColor = ColorTranslator.FromHtml("#FFDEC316");
+                Chart.BorderlineColor = ColorTranslator.FromHtml("#FFDEC316");  
 
                 var area = new ChartArea() { Name = "Area1" };
-                area.BackColor = Color.FromName("#FF641818");
+                area.BackColor = ColorTranslator.FromHtml("#FF641818");
 
                 System.Windows.Forms.ContextMenu context_menu = new();
                 context_menu.MenuItems.Add("Clear", new EventHandler(this.ContextMenuClear_Click));
@@ -361,8 +361,8 @@ namespace Examples_CSharpFramework
                 // Random.Next excludes its upper bound, so Int16.MaxValue itself is never
                 // produced; every value fits a short without overflow.
                 var test_point = new AccelarationPoint() { X = (short)r.Next(Int16.MinValue, Int16.MaxValue), Y = (short)r.Next(Int16.MinValue, Int16.MaxValue), Z = (short)r.Next(Int16.MinValue, Int16.MaxValue) };
-                // This adds to the list directly, without taking data_synchronizer as Add does.
-                Points.Add(test_point);
+                // Add takes data_synchronizer, as the receiver's adds do.
+                Add(test_point);
             }
             public void AddWorksheet(ExcelPackage packager)
             {
@@ -377,7 +377,12 @@ namespace Examples_CSharpFramework
                         excel_worksheet.Cells[1, 1].Value = "X";
                         excel_worksheet.Cells[1, 2].Value = "Y";
                         excel_worksheet.Cells[1, 3].Value = "Z";
-                        foreach (var point in Points)
+                        // The receiver adds while a save runs, so the points are copied under the
+                        // lock.
+                        data_synchronizer.WaitOne();
+                        var points = Points.ToArray();
+                        data_synchronizer.Set();
+                        foreach (var point in points)
                         {
                             row++;
                             excel_worksheet.Cells[row, 1].Value = point.X;
@@ -398,17 +403,24 @@ namespace Examples_CSharpFramework
                 ExcelPackage.LicenseContext = LicenseContext.NonCommercial;
                 ExcelWorksheet excel_worksheet;
                 int row = 1;
+                // A package made here is disposed when the method ends; one passed in stays the
+                // caller's.
+                using var new_packager = packager == null ? new ExcelPackage() : null;
                 try
                 {
                     if (packager == null)
                     {
-                        packager = new ExcelPackage();
+                        packager = new_packager;
                     }
                     excel_worksheet = packager.Workbook.Worksheets.Add(WorksheetName);
                     excel_worksheet.Cells[1, 1].Value = "X";
                     excel_worksheet.Cells[1, 2].Value = "Y";
                     excel_worksheet.Cells[1, 3].Value = "Z";
-                    foreach (var point in Points)
+                    // The receiver adds while a save runs, so the points are copied under the lock.
+                    data_synchronizer.WaitOne();
+                    var points = Points.ToArray();
+                    data_synchronizer.Set();
+                    foreach (var point in points)
                     {
                         row++;
                         excel_worksheet.Cells[row, 1].Value = point.X;
@@ -443,11 +455,13 @@ namespace Examples_CSharpFramework
                 {
                     if (points.Length > 0)
                     {
+                        data_synchronizer.WaitOne();
                         Points.Clear();
                         foreach (var point in points)
                         {
                             Points.Add(point);
                         }
+                        data_synchronizer.Set();
                     }
                 }
             }
@@ -466,20 +480,24 @@ namespace Examples_CSharpFramework
                         {
                             if (packager.Workbook.Worksheets[i].Name == WorksheetName)
                             {
-                                // The list is cleared only once the named sheet is found, so a
-                                // workbook without it keeps the old points.
-                                this.Points.Clear();
+                                // The sheet is read into a new list that replaces the points
+                                // under the lock, so a workbook without it keeps the old points.
+                                var points = new List<AccelarationPoint>();
                                 var worksheet = packager.Workbook.Worksheets[i];
                                 for (int row = 2; row < 100000; row++)
                                 {
                                     if ((worksheet.Cells[row, 1].Value != null) && (worksheet.Cells[row, 2].Value != null) && (worksheet.Cells[row, 3].Value != null))
                                     {
                                         AccelarationPoint point = new AccelarationPoint() { X = Int16.Parse(worksheet.Cells[row, 1].Value.ToString()), Y = Int16.Parse(worksheet.Cells[row, 2].Value.ToString()), Z = Int16.Parse(worksheet.Cells[row, 3].Value.ToString()) };
-                                        this.Points.Add(point);
+                                        points.Add(point);
                                     }
                                     else
-                                        return;
+                                        break;
                                 }
+                                data_synchronizer.WaitOne();
+                                this.Points.Clear();
+                                this.Points.AddRange(points);
+                                data_synchronizer.Set();
                             }
                         }
                     }
@@ -492,15 +510,16 @@ namespace Examples_CSharpFramework
             protected void OpenExcel(ExcelPackage packager, string path)
             {
                 ExcelPackage.LicenseContext = LicenseContext.NonCommercial;
+                using var new_packager = packager == null ? new ExcelPackage() : null;
                 if (packager == null)
                 {
-                    packager = new ExcelPackage();
+                    packager = new_packager;
                 }
                 try
                 {
                     // FileMode.Open fails if the file does not exist, which ends up in the trace
                     // below.
-                    using (var fs = new FileStream(path, FileMode.Open))
+                    using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                     {
                         packager.Load(fs);
                         if (packager.Workbook.Worksheets.Count > 0)
@@ -509,18 +528,22 @@ namespace Examples_CSharpFramework
                             {
                                 if (packager.Workbook.Worksheets[i].Name == WorksheetName)
                                 {
-                                    this.Points.Clear();
+                                    var points = new List<AccelarationPoint>();
                                     var worksheet = packager.Workbook.Worksheets[i];
                                     for (int row = 2; row < 100000; row++)
                                     {
                                         if ((worksheet.Cells[row, 1].Value != null) && (worksheet.Cells[row, 2].Value != null) && (worksheet.Cells[row, 3].Value != null))
                                         {
                                             AccelarationPoint point = new AccelarationPoint() { X = Int16.Parse(worksheet.Cells[row, 1].Value.ToString()), Y = Int16.Parse(worksheet.Cells[row, 2].Value.ToString()), Z = Int16.Parse(worksheet.Cells[row, 3].Value.ToString()) };
-                                            this.Points.Add(point);
+                                            points.Add(point);
                                         }
                                         else
-                                            return;
+                                            break;
                                     }
+                                    data_synchronizer.WaitOne();
+                                    this.Points.Clear();
+                                    this.Points.AddRange(points);
+                                    data_synchronizer.Set();
                                 }
                             }
                         }
@@ -582,37 +605,41 @@ namespace Examples_CSharpFramework
             /// </summary>
             public override void UpdateTemplate()
             {
-                // The lock is held across the dispatcher call so the list cannot change while the
-                // UI thread copies it; the finally releases it even if drawing throws.
+                // The shown points are copied under the lock, which is released before the
+                // dispatcher call, so a Clear or Open on the UI thread never waits for this thread
+                // while it waits for the UI thread; the finally releases it even if the copy throws.
                 data_synchronizer.WaitOne();
-                int points_count = Points.Count;
+                // Read once, as a JSON load replaces the whole list.
+                var all_points = Points;
+                int points_count = all_points.Count;
                 int start_index = points_count - WindowSize.Value;
                 if (start_index < 0)
                 {
                     start_index = 0;
                 }
+                List<AccelarationPoint> points;
                 try
                 {
-                    // Chart series belong to the UI thread, so they are rebuilt there; with no
-                    // dispatcher nothing is drawn.
-                    Dispatcher?.Dispatcher.Invoke(() =>
-                    {
-                        X.Points.Clear();
-                        Y.Points.Clear();
-                        Z.Points.Clear();
-                        while (start_index < points_count)
-                        {
-                            X.Points.Add(Points[start_index].X);
-                            Y.Points.Add(Points[start_index].Y);
-                            Z.Points.Add(Points[start_index].Z);
-                            start_index++;
-                        }
-                    });
+                    points = all_points.GetRange(start_index, points_count - start_index);
                 }
                 finally
                 {
                     data_synchronizer.Set();
                 }
+                // Chart series belong to the UI thread, so they are rebuilt there; with no
+                // dispatcher nothing is drawn.
+                Dispatcher?.Dispatcher.Invoke(() =>
+                {
+                    X.Points.Clear();
+                    Y.Points.Clear();
+                    Z.Points.Clear();
+                    foreach (var point in points)
+                    {
+                        X.Points.Add(point.X);
+                        Y.Points.Add(point.Y);
+                        Z.Points.Add(point.Z);
+                    }
+                });
             }
             /// <summary>
             /// Points arrive on the receiver thread, so adds are serialized with the redraw through
@@ -654,12 +681,12 @@ namespace Examples_CSharpFramework
                     HorizontalAlignment = HorizontalAlignment.Stretch
                 };
                 Chart = new();
-                Chart.BackColor = Color.FromName("#FF641818");
-                Chart.ForeColor = Color.FromName("#FFDEC316");
-                Chart.BorderlineColor = Color.FromName("#FFDEC316");
+                Chart.BackColor = ColorTranslator.FromHtml("#FF641818");
+                Chart.ForeColor = ColorTranslator.FromHtml("#FFDEC316");
+                Chart.BorderlineColor = ColorTranslator.FromHtml("#FFDEC316");
 
                 var area = new ChartArea() { Name = "Area1" };
-                area.BackColor = Color.FromName("#FF641818");
+                area.BackColor = ColorTranslator.FromHtml("#FF641818");
 
                 System.Windows.Forms.ContextMenu context_menu = new();
                 context_menu.MenuItems.Add("Clear", new EventHandler(this.ContextMenuClear_Click));
@@ -694,8 +721,8 @@ namespace Examples_CSharpFramework
             {
                 Random r = new Random();
                 var test_point = new CoordinatesPoint() { X = (short)r.Next(Int16.MinValue, Int16.MaxValue), Y = (short)r.Next(Int16.MinValue, Int16.MaxValue), Z = (short)r.Next(Int16.MinValue, Int16.MaxValue) };
-                // This adds to the list directly, without taking data_synchronizer as Add does.
-                Points.Add(test_point);
+                // Add takes data_synchronizer, as the receiver's adds do.
+                Add(test_point);
             }
             public void AddWorksheet(ExcelPackage packager)
             {
@@ -708,7 +735,10 @@ namespace Examples_CSharpFramework
                         excel_worksheet.Cells[1, 1].Value = "X";
                         excel_worksheet.Cells[1, 2].Value = "Y";
                         excel_worksheet.Cells[1, 3].Value = "Z";
-                        foreach (var point in Points)
+                        data_synchronizer.WaitOne();
+                        var points = Points.ToArray();
+                        data_synchronizer.Set();
+                        foreach (var point in points)
                         {
                             row++;
                             excel_worksheet.Cells[row, 1].Value = point.X;
@@ -724,17 +754,23 @@ namespace Examples_CSharpFramework
                 ExcelPackage.LicenseContext = LicenseContext.NonCommercial;
                 ExcelWorksheet excel_worksheet;
                 int row = 1;
+                // A package made here is disposed when the method ends; one passed in stays the
+                // caller's.
+                using var new_packager = packager == null ? new ExcelPackage() : null;
                 try
                 {
                     if (packager == null)
                     {
-                        packager = new ExcelPackage();
+                        packager = new_packager;
                     }
                     excel_worksheet = packager.Workbook.Worksheets.Add(WorksheetName);
                     excel_worksheet.Cells[1, 1].Value = "X";
                     excel_worksheet.Cells[1, 2].Value = "Y";
                     excel_worksheet.Cells[1, 3].Value = "Z";
-                    foreach (var point in Points)
+                    data_synchronizer.WaitOne();
+                    var points = Points.ToArray();
+                    data_synchronizer.Set();
+                    foreach (var point in points)
                     {
                         row++;
                         excel_worksheet.Cells[row, 1].Value = point.X;
@@ -764,11 +800,13 @@ namespace Examples_CSharpFramework
                 {
                     if (points.Length > 0)
                     {
+                        data_synchronizer.WaitOne();
                         Points.Clear();
                         foreach (var point in points)
                         {
                             Points.Add(point);
                         }
+                        data_synchronizer.Set();
                     }
                 }
             }
@@ -786,18 +824,22 @@ namespace Examples_CSharpFramework
                         {
                             if (packager.Workbook.Worksheets[i].Name == WorksheetName)
                             {
-                                this.Points.Clear();
+                                var points = new List<CoordinatesPoint>();
                                 var worksheet = packager.Workbook.Worksheets[i];
                                 for (int row = 2; row < 100000; row++)
                                 {
                                     if ((worksheet.Cells[row, 1].Value != null) && (worksheet.Cells[row, 2].Value != null) && (worksheet.Cells[row, 3].Value != null))
                                     {
                                         CoordinatesPoint point = new CoordinatesPoint() { X = Int16.Parse(worksheet.Cells[row, 1].Value.ToString()), Y = Int16.Parse(worksheet.Cells[row, 2].Value.ToString()), Z = Int16.Parse(worksheet.Cells[row, 3].Value.ToString()) };
-                                        this.Points.Add(point);
+                                        points.Add(point);
                                     }
                                     else
-                                        return;
+                                        break;
                                 }
+                                data_synchronizer.WaitOne();
+                                this.Points.Clear();
+                                this.Points.AddRange(points);
+                                data_synchronizer.Set();
                             }
                         }
                     }
@@ -806,13 +848,14 @@ namespace Examples_CSharpFramework
             protected void OpenExcel(ExcelPackage packager, string path)
             {
                 ExcelPackage.LicenseContext = LicenseContext.NonCommercial;
+                using var new_packager = packager == null ? new ExcelPackage() : null;
                 if (packager == null)
                 {
-                    packager = new ExcelPackage();
+                    packager = new_packager;
                 }
                 try
                 {
-                    using (var fs = new FileStream(path, FileMode.Open))
+                    using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                     {
                         packager.Load(fs);
                         if (packager.Workbook.Worksheets.Count > 0)
@@ -821,18 +864,22 @@ namespace Examples_CSharpFramework
                             {
                                 if (packager.Workbook.Worksheets[i].Name == WorksheetName)
                                 {
-                                    this.Points.Clear();
+                                    var points = new List<CoordinatesPoint>();
                                     var worksheet = packager.Workbook.Worksheets[i];
                                     for (int row = 2; row < 100000; row++)
                                     {
                                         if ((worksheet.Cells[row, 1].Value != null) && (worksheet.Cells[row, 2].Value != null) && (worksheet.Cells[row, 3].Value != null))
                                         {
                                             CoordinatesPoint point = new CoordinatesPoint() { X = Int16.Parse(worksheet.Cells[row, 1].Value.ToString()), Y = Int16.Parse(worksheet.Cells[row, 2].Value.ToString()), Z = Int16.Parse(worksheet.Cells[row, 3].Value.ToString()) };
-                                            this.Points.Add(point);
+                                            points.Add(point);
                                         }
                                         else
-                                            return;
+                                            break;
                                     }
+                                    data_synchronizer.WaitOne();
+                                    this.Points.Clear();
+                                    this.Points.AddRange(points);
+                                    data_synchronizer.Set();
                                 }
                             }
                         }
@@ -890,35 +937,37 @@ namespace Examples_CSharpFramework
             /// </summary>
             public override void UpdateTemplate()
             {
-                // The lock is held until the UI thread has copied the points and is released in
-                // finally.
+                // The lock is held only while the shown points are copied and is released in
+                // finally, before the UI thread draws them.
                 data_synchronizer.WaitOne();
-                int points_count = Points.Count;
+                var all_points = Points;
+                int points_count = all_points.Count;
                 int start_index = points_count - WindowSize.Value;
                 if (start_index < 0)
                 {
                     start_index = 0;
                 }
+                List<CoordinatesPoint> points;
                 try
                 {
-                    Dispatcher?.Dispatcher.Invoke(() =>
-                    {
-                        X.Points.Clear();
-                        Y.Points.Clear();
-                        Z.Points.Clear();
-                        while (start_index < points_count)
-                        {
-                            X.Points.Add(Points[start_index].X);
-                            Y.Points.Add(Points[start_index].Y);
-                            Z.Points.Add(Points[start_index].Z);
-                            start_index++;
-                        }
-                    });
+                    points = all_points.GetRange(start_index, points_count - start_index);
                 }
                 finally
                 {
                     data_synchronizer.Set();
                 }
+                Dispatcher?.Dispatcher.Invoke(() =>
+                {
+                    X.Points.Clear();
+                    Y.Points.Clear();
+                    Z.Points.Clear();
+                    foreach (var point in points)
+                    {
+                        X.Points.Add(point.X);
+                        Y.Points.Add(point.Y);
+                        Z.Points.Add(point.Z);
+                    }
+                });
             }
             public override void Add(CoordinatesPoint point)
             {
@@ -963,9 +1012,9 @@ namespace Examples_CSharpFramework
                     HorizontalAlignment = HorizontalAlignment.Stretch
                 };
                 Chart = new();
-                Chart.BackColor = Color.FromName("#FF641818");
-                Chart.ForeColor = Color.FromName("#FFDEC316");
-                Chart.BorderlineColor = Color.FromName("#FFDEC316");
+                Chart.BackColor = ColorTranslator.FromHtml("#FF641818");
+                Chart.ForeColor = ColorTranslator.FromHtml("#FFDEC316");
+                Chart.BorderlineColor = ColorTranslator.FromHtml("#FFDEC316");
 
                 System.Windows.Forms.ContextMenu context_menu = new();
                 context_menu.MenuItems.Add("Clear", new EventHandler(this.ContextMenuClear_Click));
@@ -976,7 +1025,7 @@ namespace Examples_CSharpFramework
                 Chart.ContextMenu = context_menu;
 
                 var area = new ChartArea() { Name = "Area1" };
-                area.BackColor = Color.FromName("#FF641818");
+                area.BackColor = ColorTranslator.FromHtml("#FF641818");
                 Chart.ChartAreas.Add(area);
 
                 Chart.ChartAreas[0].AxisY.LineColor = Color.Green;
@@ -1014,8 +1063,8 @@ namespace Examples_CSharpFramework
                 Random r = new Random();
                 // Test values stay within the short range even though the fields are int.
                 var test_point = new EKG_Point() { IR_AC = (short)r.Next(Int16.MinValue, Int16.MaxValue), IR_DC = (short)r.Next(Int16.MinValue, Int16.MaxValue), RED_AC = (short)r.Next(Int16.MinValue, Int16.MaxValue), RED_DC = (short)r.Next(Int16.MinValue, Int16.MaxValue) };
-                // This adds to the list directly, without taking data_synchronizer as Add does.
-                Points.Add(test_point);
+                // Add takes data_synchronizer, as the receiver's adds do.
+                Add(test_point);
             }
             public void AddWorksheet(ExcelPackage packager)
             {
@@ -1029,7 +1078,10 @@ namespace Examples_CSharpFramework
                         excel_worksheet.Cells[1, 2].Value = "IR_DC";
                         excel_worksheet.Cells[1, 3].Value = "RED_AC";
                         excel_worksheet.Cells[1, 4].Value = "RED_DC";
-                        foreach (var point in Points)
+                        data_synchronizer.WaitOne();
+                        var points = Points.ToArray();
+                        data_synchronizer.Set();
+                        foreach (var point in points)
                         {
                             row++;
                             excel_worksheet.Cells[row, 1].Value = point.IR_AC;
@@ -1046,18 +1098,24 @@ namespace Examples_CSharpFramework
                 ExcelPackage.LicenseContext = LicenseContext.NonCommercial;
                 ExcelWorksheet excel_worksheet;
                 int row = 1;
+                // A package made here is disposed when the method ends; one passed in stays the
+                // caller's.
+                using var new_packager = packager == null ? new ExcelPackage() : null;
                 try
                 {
                     if (packager == null)
                     {
-                        packager = new ExcelPackage();
+                        packager = new_packager;
                     }
                     excel_worksheet = packager.Workbook.Worksheets.Add(WorksheetName);
                     excel_worksheet.Cells[1, 1].Value = "IR_AC";
                     excel_worksheet.Cells[1, 2].Value = "IR_DC";
                     excel_worksheet.Cells[1, 3].Value = "RED_AC";
                     excel_worksheet.Cells[1, 4].Value = "RED_DC";
-                    foreach (var point in Points)
+                    data_synchronizer.WaitOne();
+                    var points = Points.ToArray();
+                    data_synchronizer.Set();
+                    foreach (var point in points)
                     {
                         row++;
                         excel_worksheet.Cells[row, 1].Value = point.IR_AC;
@@ -1088,11 +1146,13 @@ namespace Examples_CSharpFramework
                 {
                     if (points.Length > 0)
                     {
+                        data_synchronizer.WaitOne();
                         Points.Clear();
                         foreach (var point in points)
                         {
                             Points.Add(point);
                         }
+                        data_synchronizer.Set();
                     }
                 }
             }
@@ -1110,18 +1170,22 @@ namespace Examples_CSharpFramework
                         {
                             if (packager.Workbook.Worksheets[i].Name == WorksheetName)
                             {
-                                this.Points.Clear();
+                                var points = new List<EKG_Point>();
                                 var worksheet = packager.Workbook.Worksheets[i];
                                 for (int row = 2; row < 100000; row++)
                                 {
                                     if ((worksheet.Cells[row, 1].Value != null) && (worksheet.Cells[row, 2].Value != null) && (worksheet.Cells[row, 3].Value != null) && (worksheet.Cells[row, 4].Value != null))
                                     {
                                         EKG_Point point = new EKG_Point() { IR_AC = int.Parse(worksheet.Cells[row, 1].Value.ToString()), IR_DC = int.Parse(worksheet.Cells[row, 2].Value.ToString()), RED_AC = int.Parse(worksheet.Cells[row, 3].Value.ToString()), RED_DC = int.Parse(worksheet.Cells[row, 4].Value.ToString()) };
-                                        this.Points.Add(point);
+                                        points.Add(point);
                                     }
                                     else
-                                        return;
+                                        break;
                                 }
+                                data_synchronizer.WaitOne();
+                                this.Points.Clear();
+                                this.Points.AddRange(points);
+                                data_synchronizer.Set();
                             }
                         }
                     }
@@ -1130,13 +1194,14 @@ namespace Examples_CSharpFramework
             protected void OpenExcel(ExcelPackage packager, string path)
             {
                 ExcelPackage.LicenseContext = LicenseContext.NonCommercial;
+                using var new_packager = packager == null ? new ExcelPackage() : null;
                 if (packager == null)
                 {
-                    packager = new ExcelPackage();
+                    packager = new_packager;
                 }
                 try
                 {
-                    using (var fs = new FileStream(path, FileMode.Open))
+                    using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                     {
                         packager.Load(fs);
                         if (packager.Workbook.Worksheets.Count > 0)
@@ -1145,18 +1210,22 @@ namespace Examples_CSharpFramework
                             {
                                 if (packager.Workbook.Worksheets[i].Name == WorksheetName)
                                 {
-                                    this.Points.Clear();
+                                    var points = new List<EKG_Point>();
                                     var worksheet = packager.Workbook.Worksheets[i];
                                     for (int row = 2; row < 100000; row++)
                                     {
                                         if ((worksheet.Cells[row, 1].Value != null) && (worksheet.Cells[row, 2].Value != null) && (worksheet.Cells[row, 3].Value != null) && (worksheet.Cells[row, 4].Value != null))
                                         {
                                             EKG_Point point = new EKG_Point() { IR_AC = int.Parse(worksheet.Cells[row, 1].Value.ToString()), IR_DC = int.Parse(worksheet.Cells[row, 2].Value.ToString()), RED_AC = int.Parse(worksheet.Cells[row, 3].Value.ToString()), RED_DC = int.Parse(worksheet.Cells[row, 4].Value.ToString()) };
-                                            this.Points.Add(point);
+                                            points.Add(point);
                                         }
                                         else
-                                            return;
+                                            break;
                                     }
+                                    data_synchronizer.WaitOne();
+                                    this.Points.Clear();
+                                    this.Points.AddRange(points);
+                                    data_synchronizer.Set();
                                 }
                             }
                         }
@@ -1209,40 +1278,42 @@ namespace Examples_CSharpFramework
                 data_synchronizer.Set();
             }
             /// <summary>
-            /// Shows the newest WindowSize readings of all four channels from one snapshot of the
-            /// count, taken under the lock.
+            /// Shows the newest WindowSize readings of all four channels from one copy of them,
+            /// taken under the lock.
             /// </summary>
             public override void UpdateTemplate()
             {
                 data_synchronizer.WaitOne();
-                int points_count = Points.Count;
+                var all_points = Points;
+                int points_count = all_points.Count;
                 int start_index = points_count - WindowSize.Value;
                 if(start_index < 0)
                 {
                     start_index = 0;
                 }
+                List<EKG_Point> points;
                 try
                 {
-                    Dispatcher?.Dispatcher.Invoke(() =>
-                    {
-                        IR_AC.Points.Clear();
-                        IR_DC.Points.Clear();
-                        RED_AC.Points.Clear();
-                        RED_DC.Points.Clear();
-                        while (start_index < points_count)
-                        {
-                            IR_AC.Points.Add(Points[start_index].IR_AC);
-                            IR_DC.Points.Add(Points[start_index].IR_DC);
-                            RED_AC.Points.Add(Points[start_index].RED_AC);
-                            RED_DC.Points.Add(Points[start_index].RED_DC);
-                            start_index++;
-                        }
-                    });
+                    points = all_points.GetRange(start_index, points_count - start_index);
                 }
                 finally
                 {
                     data_synchronizer.Set();
                 }
+                Dispatcher?.Dispatcher.Invoke(() =>
+                {
+                    IR_AC.Points.Clear();
+                    IR_DC.Points.Clear();
+                    RED_AC.Points.Clear();
+                    RED_DC.Points.Clear();
+                    foreach (var point in points)
+                    {
+                        IR_AC.Points.Add(point.IR_AC);
+                        IR_DC.Points.Add(point.IR_DC);
+                        RED_AC.Points.Add(point.RED_AC);
+                        RED_DC.Points.Add(point.RED_DC);
+                    }
+                });
             }
             public override void Add(EKG_Point point)
             {
