@@ -208,17 +208,17 @@ namespace Examples_CSharpFramework
                 // the same text.
                 if (!content_error)
                 {
-                    if (this.EKG.PacketTranslate(xConverter.GetString((void*)ReceiverData.Content.Obj, ReceiverData.Content.Size)))
+                    if (this.EKG.PacketTranslate(xConverter.GetString(ReceiverData.Content.Obj, ReceiverData.Content.Size)))
                         return xRxResponse.Rx_Accept;
-                    if (this.LSM6DSOX.PacketTranslate(xConverter.GetString((void*)ReceiverData.Content.Obj, ReceiverData.Content.Size)))
+                    if (this.LSM6DSOX.PacketTranslate(xConverter.GetString(ReceiverData.Content.Obj, ReceiverData.Content.Size)))
                         return xRxResponse.Rx_Accept;
-                    if (this.MAX30208.PacketTranslate(xConverter.GetString((void*)ReceiverData.Content.Obj, ReceiverData.Content.Size)))
+                    if (this.MAX30208.PacketTranslate(xConverter.GetString(ReceiverData.Content.Obj, ReceiverData.Content.Size)))
                         return xRxResponse.Rx_Accept;
                 }
                 // Unrecognised or oversized packets are traced as text and hex and still accepted,
                 // so the receiver drops them rather than waiting for more data.
                 hex = xConverter.ToStrHex(ReceiverData.xRx.Buf.Data, ReceiverData.Content.Size);
-                str = xConverter.GetString((void*)ReceiverData.Content.Obj, ReceiverData.Content.Size);
+                str = xConverter.GetString(ReceiverData.Content.Obj, ReceiverData.Content.Size);
                 xTracer.Message("Trace: " + str + " {" + hex + "}");
 
             }
@@ -1062,7 +1062,7 @@ namespace Examples_CSharpFramework
             {
                 Random r = new Random();
                 // Test values stay within the short range even though the fields are int.
-                var test_point = new EKG_Point() { IR_AC = (short)r.Next(Int16.MinValue, Int16.MaxValue), IR_DC = (short)r.Next(Int16.MinValue, Int16.MaxValue), RED_AC = (short)r.Next(Int16.MinValue, Int16.MaxValue), RED_DC = (short)r.Next(Int16.MinValue, Int16.MaxValue) };
+                var test_point = new EKG_Point() { IR_AC = r.Next(Int16.MinValue, Int16.MaxValue), IR_DC = r.Next(Int16.MinValue, Int16.MaxValue), RED_AC = r.Next(Int16.MinValue, Int16.MaxValue), RED_DC = r.Next(Int16.MinValue, Int16.MaxValue) };
                 // Add takes data_synchronizer, as the receiver's adds do.
                 Add(test_point);
             }
