@@ -1330,10 +1330,10 @@ namespace Examples_CSharpFramework
                 if (xConverter.Compare(packet, "Device AFE49I30:\rData:\r"))
                 {
                     var data = packet.Replace("Device AFE49I30:\rData:\r", "");
-                    var parsets = data.Split('\r');
-                    foreach (string point in parsets)
+                    var lines = data.Split('\r');
+                    foreach (string line in lines)
                     {
-                        var p = point.Replace(" ", "").Split(',');
+                        var p = line.Replace(" ", "").Split(',');
                         // Lines with fewer than four fields or any non-integer field are skipped,
                         // so a bad line never rejects the whole packet; extra fields after the
                         // fourth are ignored.
@@ -1381,13 +1381,13 @@ namespace Examples_CSharpFramework
                 if (xConverter.Compare(packet, "Device LSM6DSOX:\r"))
                 {
                     var data = packet.Replace("Device LSM6DSOX:\r", "");
-                    var parsets = data.Split('\r');
-                    foreach (string point in parsets)
+                    var lines = data.Split('\r');
+                    foreach (string line in lines)
                     {
                         string[] p = null;
-                        if (xConverter.Compare(point, "Coordinates:"))
+                        if (xConverter.Compare(line, "Coordinates:"))
                         {
-                            p = point.Replace("Coordinates:", "").Split(',');
+                            p = line.Replace("Coordinates:", "").Split(',');
                             // Only lines with exactly three fields are stored; others are ignored.
                             if (p?.Length == 3)
                             {
@@ -1402,9 +1402,9 @@ namespace Examples_CSharpFramework
                                 });
                             }                            
                         }
-                        else if (xConverter.Compare(point, "Acceleration:"))
+                        else if (xConverter.Compare(line, "Acceleration:"))
                         {
-                            p = point.Replace("Acceleration:", "").Split(',');
+                            p = line.Replace("Acceleration:", "").Split(',');
                             if (p?.Length == 3)
                             {
                                 Accelaretion.Add(new AccelarationPoint()
@@ -1415,9 +1415,9 @@ namespace Examples_CSharpFramework
                                 });
                             }                            
                         }
-                        else if (xConverter.Compare(point, "Temperature:"))
+                        else if (xConverter.Compare(line, "Temperature:"))
                         {
-                            p = point.Replace("Temperature:", "").Split(',');
+                            p = line.Replace("Temperature:", "").Split(',');
                             if (p.Length > 0)
                                 Temperature.Value = float.Parse(p[0], CultureInfo.InvariantCulture);
                         }
